@@ -42,12 +42,6 @@ namespace Subassembly
                     if (dllFileLastWriteTime < templateFileLastWriteTime)
                         shouldCompile = true;
                 }
-                else
-                {
-                    // A library already exists but the template is missing: nothing is rebuilt or
-                    // loaded on this path, so the method fields and the shared instance stay null.
-                    return;
-                }
             }
 
             if (shouldCompile)

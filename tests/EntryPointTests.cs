@@ -76,4 +76,12 @@ public class EntryPointTests : IDisposable
         File.SetLastWriteTime(Library, changed.AddHours(-1));
         AssertRunPrints("rebuilt");
     }
+
+    [Fact]
+    public void LibraryBuiltEarlierIsLoadedWithoutTemplate()
+    {
+        AssertRunPrints("13.4.214.0");
+        File.Delete(Template);
+        AssertRunPrints("13.4.214.0");
+    }
 }
