@@ -1,6 +1,7 @@
 using System;
 using System.Windows.Forms;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.CodeDom.Compiler;
 using Microsoft.CSharp;
@@ -101,7 +102,8 @@ namespace Subassembly
                 {
                     // An exception thrown here leaves the static constructor, so the first use of
                     // the class raises TypeInitializationException.
-                    throw new ApplicationException("Failed to compile assembly from source!" + results.Errors.ToString());
+                    throw new ApplicationException("Failed to compile assembly from source!" + Environment.NewLine
+                        + string.Join(Environment.NewLine, results.Errors.Cast<CompilerError>()));
                 }
             }
             finally

@@ -84,4 +84,14 @@ public class EntryPointTests : IDisposable
         File.Delete(Template);
         AssertRunPrints("13.4.214.0");
     }
+
+    [Fact]
+    public void TemplateThatDoesNotCompileIsReportedWithCompilerErrors()
+    {
+        File.WriteAllText(Template, File.ReadAllText(Template).Replace("Say(\"Draw\");", "Undefined();"));
+        string output;
+        Assert.NotEqual(0, Run(out output));
+        Assert.Contains("Failed to compile assembly from source!", output);
+        Assert.Contains("CS0103", output);
+    }
 }
