@@ -74,7 +74,7 @@ namespace Subassembly
             try
             {
                 Assembly subassemblyDll = Assembly.LoadFrom(dllFile);
-                // Passing true makes a missing type throw, which the catch below absorbs.
+                // Passing true makes a missing type throw, which the catch below reports with its cause.
                 Type subassemblyType = subassemblyDll.GetType("Autodesk.SubassemblyComposer.CivilRuntime.RAD_StationTracks", true);
                 _DrawMethod = subassemblyType.GetMethod("Draw");
                 _GetLogicalNamesMethod = subassemblyType.GetMethod("GetLogicalNames");
@@ -83,8 +83,9 @@ namespace Subassembly
                 // One instance is shared by every adapter object; all calls forward to it.
                 _subassemblyProxy = Activator.CreateInstance(subassemblyType);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                throw new ApplicationException("Failed to load the proxy type from " + dllFile, ex);
             }
         }
 
