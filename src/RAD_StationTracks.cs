@@ -54,11 +54,7 @@ namespace Subassembly
                 compiledCode = compiledCode.Replace("%XamlFileName_Proxy%", "6701ba65a8a0450fadbe0c4ae7fe95ac");
                 compiledCode = compiledCode.Replace("%Version_Proxy%", "13.4.214.0");
 
-                string sysWinFormsDll = "System.Windows.Forms.dll";
-                string microsoftCSharpDll = "Microsoft.CSharp.dll";
-                string sysDll = "System.dll";
-
-                string[] refFiles = new string[] { sysWinFormsDll, microsoftCSharpDll, sysDll };
+                string[] refFiles = new string[] { "System.Windows.Forms.dll", "Microsoft.CSharp.dll", "System.dll" };
                 // The old library is removed before compiling so the output file is written from
                 // scratch.
                 if (File.Exists(dllFile))
